@@ -663,9 +663,7 @@ namespace User
                 sr.Write(resCalc.Categories[i] + ",");
                 sr.Write(resCalc.Observed[i].ToString() + ",");
                 sr.Write(resCalc.Expected[i].ToString() + ",");
-                // Each data row ends with a trailing comma, so it has one more field than the
-                // four-column header.
-                sr.WriteLine(resCalc.AnscombeResiduals[i].ToString() + ",");
+                sr.WriteLine(resCalc.AnscombeResiduals[i].ToString());
             }
         }
     }

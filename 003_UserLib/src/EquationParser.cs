@@ -209,7 +209,8 @@ namespace UserLib
             {
                 if (state == State.ParsingNumber || state == State.ParsingNumberExponent || state == State.ParsingSymbol)
                 {
-                    output.Enqueue(new EquationToken(line, tokenStartColumn, tokenContents));
+                    // The line counter has already moved past the last line.
+                    output.Enqueue(new EquationToken(line - 1, tokenStartColumn, tokenContents));
                 }
                 else
                 {

@@ -47,8 +47,7 @@ namespace UserLib
 
         public override string ToString()
         {
-            // The text form is "exp(...)" even though Evaluate takes a log.
-            return "exp(" + operand.ToString() + ")";
+            return "log(" + operand.ToString() + ")";
         }
     }
 }

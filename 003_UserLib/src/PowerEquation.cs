@@ -41,7 +41,8 @@ namespace UserLib
 
         public override bool DerivativeAvailable()
         {
-            return !Lhs.DerivativeAvailable() || !Rhs.DerivativeAvailable();
+            // EvaluateDerivative rejects a power whose base and exponent both use parameters.
+            return base.DerivativeAvailable() && !(Lhs.UsesParameters() && Rhs.UsesParameters());
         }
 
         /// <summary>
