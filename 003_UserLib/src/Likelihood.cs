@@ -211,6 +211,7 @@ namespace UserLib
                         throw new WorkspaceFileException(sectionComponent.ComponentLines.First().LineNumber, "Unrecognized parameter name \"" + parameterName + ".\"");
                     }
                     doingParameter = false;
+                    doingLabels = true;
                     continue;
                 }
 
