@@ -1,0 +1,179 @@
+using System;
+using System.IO;
+using System.Linq;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// One test a job, through the program as Program.Main joins it.
+    /// </summary>
+    public class JobTests
+    {
+        private const string Workspace =
+            "parameters\np;\n" +
+            "variables\nsq = p ^ 2;\n" +
+            "likelihood \"L\"\nyes, p,\nno, 1 - p;\n" +
+            "parameterSeeds\np = 0.5;\n" +
+            "optimizer\nfletch,\nmaxIterations = 500;\n" +
+            "categoryCounts\nyes, 30,\nno, 70;\n";
+
+        private static double Field(string line, int index)
+        {
+            return double.Parse(line.Split(',')[index]);
+        }
+
+        [Theory]
+        [InlineData("")]
+        [InlineData("-help")]
+        public void HelpPrintsUsage(string arg)
+        {
+            string[] args = arg == "" ? new string[0] : new[] { arg };
+            var (exitCode, output) = ProgramRunner.Run(ProgramRunner.Program, AppContext.BaseDirectory, args);
+            Assert.Equal(0, exitCode);
+            Assert.Contains("Usage:", output);
+            Assert.Contains("StaraCalc workspaceFile -batch -output output-file -counts", output);
+        }
+
+        [Fact]
+        public void UpdateStartsUpdaterBesideProgramOrSaysItIsMissing()
+        {
+            var (exitCode, output) = ProgramRunner.Run(ProgramRunner.Program, AppContext.BaseDirectory, "-update");
+            Assert.Equal(0, exitCode);
+            Assert.Equal("Updater feature is not available.", output.Trim());
+
+            using (TempFolder folder = new TempFolder())
+            {
+                foreach (string file in Directory.GetFiles(AppContext.BaseDirectory))
+                {
+                    File.Copy(file, Path.Combine(folder.Path, Path.GetFileName(file)));
+                }
+                string root = AppContext.BaseDirectory;
+                while (!File.Exists(Path.Combine(root, "StaraCalc.sln")))
+                {
+                    root = Path.GetDirectoryName(Path.TrimEndingDirectorySeparator(root));
+                }
+                File.Copy(Path.Combine(root, "stubs", "updater.exe"), Path.Combine(folder.Path, "updater.exe"));
+
+                (exitCode, output) = ProgramRunner.Run(Path.Combine(folder.Path, "StaraCalc"), folder.Path, "-update");
+                Assert.Equal(0, exitCode);
+                Assert.Contains("/checknow", output);
+            }
+        }
+
+        [Fact]
+        public void ValidateReportsDimensionOrNamesLikelihoodNotSummingToOne()
+        {
+            using (TempFolder folder = new TempFolder())
+            {
+                var (exitCode, output) = ProgramRunner.Run(ProgramRunner.Program, folder.Path, folder.Write("w.wsp", Workspace), "-validate");
+                Assert.Equal(0, exitCode);
+                Assert.Equal(new[] { "The probabilities for all likelihoods sum to one.", "Dimension of the MSS: 1", "Number of parameters: 1" },
+                    output.Trim().Split('\n'));
+
+                (exitCode, output) = ProgramRunner.Run(ProgramRunner.Program, folder.Path, folder.Write("bad.wsp", Workspace.Replace("1 - p", "0.5 - p")), "-validate");
+                Assert.Equal(1, exitCode);
+                Assert.Equal("Probabilities for likelihood \"L\" do not sum to one.", output.Trim());
+            }
+        }
+
+        [Fact]
+        public void EstimateWritesEstimatesCovarianceAndResiduals()
+        {
+            using (TempFolder folder = new TempFolder())
+            {
+                var (exitCode, output) = ProgramRunner.Run(ProgramRunner.Program, folder.Path, folder.Write("w.wsp", Workspace), "-output", "run");
+                Assert.Equal(0, exitCode);
+                Assert.Contains("Estimation complete.", output);
+                Assert.Contains("run_residuals.csv created.", output);
+
+                double se = Math.Sqrt(0.3 * 0.7 / 100);
+                string[] estimates = File.ReadAllLines(Path.Combine(folder.Path, "run_estimates.csv"));
+                Assert.Equal("Name,Estimate,s.e.", estimates[0]);
+                Assert.Equal(0.3, Field(estimates[1], 1), 5);
+                Assert.Equal(se, Field(estimates[1], 2), 4);
+                Assert.StartsWith("sq,", estimates[2]);
+                Assert.Equal(2 * 0.3 * se, Field(estimates[2], 2), 4);
+
+                string[] covariance = File.ReadAllLines(Path.Combine(folder.Path, "run_covariance.csv"));
+                Assert.Equal(",p", covariance[0]);
+                Assert.Equal(se * se, Field(covariance[1], 1), 6);
+
+                string[] residuals = File.ReadAllLines(Path.Combine(folder.Path, "run_residuals.csv"));
+                Assert.Equal(3, residuals.Length);
+                Assert.All(residuals, line => Assert.Equal(4, line.Split(',').Length));
+                Assert.Equal(30, Field(residuals[1], 2), 3);
+            }
+        }
+
+        [Theory]
+        [InlineData("yes: 45\nno: 55\n")]
+        [InlineData("categoryCounts\nyes, 45,\nno, 55;\n")]
+        public void EstimateWithCountsTakesCountsFromFile(string counts)
+        {
+            using (TempFolder folder = new TempFolder())
+            {
+                var (exitCode, _) = ProgramRunner.Run(ProgramRunner.Program, folder.Path,
+                    folder.Write("w.wsp", Workspace), "-output", "run", "-counts", folder.Write("c.txt", counts));
+                Assert.Equal(0, exitCode);
+                string[] estimates = File.ReadAllLines(Path.Combine(folder.Path, "run_estimates.csv"));
+                Assert.Equal(0.45, Field(estimates[1], 1), 5);
+            }
+        }
+
+        [Fact]
+        public void EstimateWithCountsRefusesUnknownLabel()
+        {
+            using (TempFolder folder = new TempFolder())
+            {
+                var (exitCode, output) = ProgramRunner.Run(ProgramRunner.Program, folder.Path,
+                    folder.Write("w.wsp", Workspace), "-output", "run", "-counts", folder.Write("c.txt", "yes: 45\nmaybe: 55\n"));
+                Assert.Equal(1, exitCode);
+                Assert.Equal("Undefined category \"maybe\" at line 2.", output.Trim());
+            }
+        }
+
+        [Fact]
+        public void BatchAppendsOneRowPerRunUnderOneHeader()
+        {
+            using (TempFolder folder = new TempFolder())
+            {
+                string workspace = folder.Write("w.wsp", Workspace);
+                string counts = folder.Write("c.txt", "yes: 45\nno: 55\n");
+                for (int run = 0; run < 2; run++)
+                {
+                    var (exitCode, output) = ProgramRunner.Run(ProgramRunner.Program, folder.Path, workspace, "-batch", "-output", "all.csv", "-counts", counts);
+                    Assert.Equal(0, exitCode);
+                    Assert.Equal("", output);
+                }
+                string[] lines = File.ReadAllLines(Path.Combine(folder.Path, "all.csv"));
+                Assert.Equal(3, lines.Length);
+                Assert.Equal("p,s.e.,sq,s.e.", lines[0]);
+                Assert.Equal(lines[1], lines[2]);
+                Assert.Equal(0.45, Field(lines[1], 0), 5);
+                Assert.Equal(Math.Sqrt(0.45 * 0.55 / 100), Field(lines[1], 1), 4);
+                Assert.Equal(0.2025, Field(lines[1], 2), 5);
+            }
+        }
+
+        [Theory]
+        [InlineData("{w} -output", "Invalid command line syntax")]
+        [InlineData("nowhere.wsp -validate", "Workspace file \"nowhere.wsp\" not found.")]
+        [InlineData("{w} -counts c.txt", "An output file prefix must be specified.")]
+        [InlineData("{u} -validate", "Undefined symbol \"r\" at lines 6, 7.")]
+        [InlineData("{s} -validate", "Unbalanced parentheses at line 6, column 5.")]
+        public void WrongInputPrintsOneLineAndExitsWithOne(string commandLine, string message)
+        {
+            using (TempFolder folder = new TempFolder())
+            {
+                folder.Write("w.wsp", Workspace);
+                folder.Write("u.wsp", Workspace.Replace("yes, p,\nno, 1 - p;", "yes, p * r,\nno, 1 - p * r;"));
+                folder.Write("s.wsp", Workspace.Replace("yes, p,", "yes, p * q),"));
+                string[] args = commandLine.Replace("{", "").Replace("}", ".wsp").Split(' ');
+                var (exitCode, output) = ProgramRunner.Run(ProgramRunner.Program, folder.Path, args);
+                Assert.Equal(1, exitCode);
+                Assert.Equal(message, output.Trim());
+            }
+        }
+    }
+}
