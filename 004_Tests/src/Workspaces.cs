@@ -11,10 +11,10 @@ namespace Tests
     {
         public const string Parameters = "parameters\np,\nq;\n";
         public const string Variables = "variables\npq = p * q;\n";
-        public const string Likelihood = "likelihood \"L\"\na, p,\nb, 1 - p;\n";
+        public const string LikelihoodSection = "likelihood \"L\"\na, p,\nb, 1 - p;\n";
         public const string Seeds = "parameterSeeds\np = 0.3,\nq = 0.6;\n";
         public const string Optimizer = "optimizer\nfletch;\n";
-        public const string All = Parameters + Variables + Likelihood + Seeds + Optimizer;
+        public const string All = Parameters + Variables + LikelihoodSection + Seeds + Optimizer;
 
         public static WorkspaceParser Parse(string text)
         {
