@@ -11,7 +11,6 @@ namespace Accord.Math.Decompositions
     public class CholeskyDecomposition
     {
         private Cholesky<double> cholesky;
-        private int size;
 
         /// <summary>
         /// Decomposes the matrix; it throws when the matrix is not positive definite.
@@ -21,7 +20,6 @@ namespace Accord.Math.Decompositions
         /// <param name="inPlace">the matrix is copied, so it is never overwritten</param>
         public CholeskyDecomposition(double[,] value, bool robust, bool inPlace)
         {
-            size = value.GetLength(0);
             cholesky = Matrix<double>.Build.DenseOfArray(value).Cholesky();
         }
 
@@ -31,7 +29,7 @@ namespace Accord.Math.Decompositions
         /// <returns>the inverse</returns>
         public double[,] Inverse()
         {
-            return cholesky.Solve(Matrix<double>.Build.DenseIdentity(size)).ToArray();
+            return cholesky.Solve(Matrix<double>.Build.DenseIdentity(cholesky.Factor.RowCount)).ToArray();
         }
     }
 }
