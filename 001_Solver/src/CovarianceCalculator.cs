@@ -49,7 +49,7 @@ namespace Solver
         private double[,] CalculateHessian()
         {
             // The step is relative: with dh = 1e-5 and an estimate of 200 the perturbation is
-            // 0.002, and an estimate of exactly zero gives a zero step and a division by zero.
+            // 0.002. An estimate of exactly zero takes dh itself as its step.
             double dh = 0.00001;
             double[,] h = new double[parameterEstimates.Length, parameterEstimates.Length];
             double dh1, dh2, L0, L1, L2, L3, L4;
@@ -67,7 +67,7 @@ namespace Solver
 
             for (int i = 0; i < parameterEstimates.Length; i++)
             {
-                dh1 = dh * parameterEstimates[i];
+                dh1 = parameterEstimates[i] == 0 ? dh : dh * parameterEstimates[i];
 
                 // Only the lower triangle is evaluated, and each off-diagonal value is mirrored
                 // into the upper triangle.
@@ -85,7 +85,7 @@ namespace Solver
                     }
                     else
                     {
-                        dh2 = dh * parameterEstimates[j];
+                        dh2 = parameterEstimates[j] == 0 ? dh : dh * parameterEstimates[j];
                         tempVec[i] = parameterEstimates[i] + dh1;
                         tempVec[j] = parameterEstimates[j] + dh2;
                         L1 = logLikelihoodFunction(tempVec);
