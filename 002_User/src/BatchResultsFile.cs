@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -69,7 +70,7 @@ namespace User
                 );
                 foreach ((double estimate, double se) in parameters)
                 {
-                    sb.Append($"{estimate},{se},");
+                    sb.Append(FormattableString.Invariant($"{estimate},{se},"));
                 }
 
                 // These are always functions of the model's parameters that do not contain state variables.
@@ -77,12 +78,12 @@ namespace User
                 {
                     // Functions are evaluated at the fitted estimates, so each row's columns
                     // follow the header order: parameters first, then functions.
-                    sb.Append($"{symbol.Evaluate(parameterEstimates)},");
+                    sb.Append(FormattableString.Invariant($"{symbol.Evaluate(parameterEstimates)},"));
                     // Get the function's error.
                     double? funcVariance = FunctionVariance.Calculate(symbol, covarianceMatrix, model.Parameters, parameterEstimates);
                     // A function whose variance cannot be computed is written as "na", so the row
                     // keeps the same number of columns.
-                    var funcError = !funcVariance.HasValue ? "na" : Math.Sqrt(funcVariance.Value).ToString();
+                    var funcError = !funcVariance.HasValue ? "na" : Math.Sqrt(funcVariance.Value).ToString(CultureInfo.InvariantCulture);
                     sb.Append(funcError + ",");
                 }
 

@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -338,7 +339,7 @@ namespace User
                 {
                     // Row k, column j holds the covariance of parameter k with parameter j. The
                     // full symmetric matrix is written, not just one triangle.
-                    sb.Append(covarianceMatrix[k, j].ToString() + ",");
+                    sb.Append(covarianceMatrix[k, j].ToString(CultureInfo.InvariantCulture) + ",");
                 }
                 s = sb.ToString();
                 sw.WriteLine(s.Substring(0, s.Length - 1));
@@ -367,15 +368,15 @@ namespace User
             for (int i = 0; i < parameterEstimates.Length; i++)
             {
                 sw.Write(model.Parameters[i].Name + ",");
-                sw.Write(parameterEstimates[i].ToString() + ",");
-                sw.WriteLine(Math.Sqrt(covarianceMatrix[i, i]).ToString());
+                sw.Write(parameterEstimates[i].ToString(CultureInfo.InvariantCulture) + ",");
+                sw.WriteLine(Math.Sqrt(covarianceMatrix[i, i]).ToString(CultureInfo.InvariantCulture));
             }
 
             // Write the convenience function information. These statements are always functions of the model parameters.
             for (int i = 0; i < model.ConvenienceFunctions.Count(); i++)
             {
                 sw.Write(model.ConvenienceFunctions[i].Name + ",");
-                sw.Write(model.ConvenienceFunctions[i].Evaluate(parameterEstimates).ToString() + ",");
+                sw.Write(model.ConvenienceFunctions[i].Evaluate(parameterEstimates).ToString(CultureInfo.InvariantCulture) + ",");
                 // Get the function's error.
                 double? funcVariance = FunctionVariance.Calculate(model.ConvenienceFunctions[i], covarianceMatrix, model.Parameters, parameterEstimates);
                 // "na" is written when the function's variance cannot be computed, which keeps the
@@ -387,7 +388,7 @@ namespace User
                 else
                 {
                     double funcError = Math.Sqrt(funcVariance.Value);
-                    sw.WriteLine(funcError.ToString());
+                    sw.WriteLine(funcError.ToString(CultureInfo.InvariantCulture));
                 }
             }
         }
@@ -661,9 +662,9 @@ namespace User
             for (int i = 0; i < resCalc.Categories.Count(); i++)
             {
                 sr.Write(resCalc.Categories[i] + ",");
-                sr.Write(resCalc.Observed[i].ToString() + ",");
-                sr.Write(resCalc.Expected[i].ToString() + ",");
-                sr.WriteLine(resCalc.AnscombeResiduals[i].ToString());
+                sr.Write(resCalc.Observed[i].ToString(CultureInfo.InvariantCulture) + ",");
+                sr.Write(resCalc.Expected[i].ToString(CultureInfo.InvariantCulture) + ",");
+                sr.WriteLine(resCalc.AnscombeResiduals[i].ToString(CultureInfo.InvariantCulture));
             }
         }
     }

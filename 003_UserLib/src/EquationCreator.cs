@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 
 namespace UserLib
@@ -21,7 +22,7 @@ namespace UserLib
                 string tokenLabel = token.Contents;
                 // Any token that parses as a double becomes a literal, so the number is not looked
                 // up as a symbol.
-                if (double.TryParse(tokenLabel, out double value))
+                if (double.TryParse(tokenLabel, NumberStyles.Float, CultureInfo.InvariantCulture, out double value))
                 {
                     symbolStack.Push(new Literal(value));
                 }

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 
 namespace UserLib
@@ -70,23 +71,23 @@ namespace UserLib
                         break;
                     case "precision":
                         double valueAsDouble;
-                        // double.TryParse follows the current culture, so the accepted decimal
-                        // separator depends on the machine's settings.
-                        if (!double.TryParse(value, out valueAsDouble))
+                        // Numbers are read in the invariant culture, so the decimal separator is
+                        // always a point.
+                        if (!double.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out valueAsDouble))
                         {
                             throw new WorkspaceFileException(lineNumber, "Invalid value specified.");
                         }
                         this.Precision = valueAsDouble;
                         break;
                     case "stepSize":
-                        if (!double.TryParse(value, out valueAsDouble))
+                        if (!double.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out valueAsDouble))
                         {
                             throw new WorkspaceFileException(lineNumber, "Invalid value specified.");
                         }
                         this.StepSize = valueAsDouble;
                         break;
                     case "endingCriterion":
-                        if (!double.TryParse(value, out valueAsDouble))
+                        if (!double.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out valueAsDouble))
                         {
                             throw new WorkspaceFileException(lineNumber, "Invalid value specified.");
                         }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 
 
@@ -38,7 +39,7 @@ namespace UserLib
 
                 double seed;
 
-                if (string.IsNullOrEmpty(name) || !double.TryParse(segments[1].Trim(), out seed))
+                if (string.IsNullOrEmpty(name) || !double.TryParse(segments[1].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out seed))
                 {
                     throw new WorkspaceFileException(component.ComponentLines.First().LineNumber, "Invalid parameter seed specification");
                 }

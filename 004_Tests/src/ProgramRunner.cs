@@ -20,12 +20,24 @@ namespace Tests
         /// </summary>
         public static (int ExitCode, string Output) Run(string program, string folder, params string[] args)
         {
+            return RunUnderCulture(null, program, folder, args);
+        }
+
+        /// <summary>
+        /// Run a program as Run does, under the given culture (LC_ALL) where one is given.
+        /// </summary>
+        public static (int ExitCode, string Output) RunUnderCulture(string culture, string program, string folder, params string[] args)
+        {
             ProcessStartInfo info = new ProcessStartInfo(program)
             {
                 RedirectStandardOutput = true,
                 UseShellExecute = false,
                 WorkingDirectory = folder
             };
+            if (culture != null)
+            {
+                info.Environment["LC_ALL"] = culture;
+            }
             foreach (string arg in args)
             {
                 info.ArgumentList.Add(arg);
