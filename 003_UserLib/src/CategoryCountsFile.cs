@@ -12,9 +12,11 @@ namespace UserLib
 
         public void Parse(string fileName)
         {
-            var reader = new WorkspaceFileReader(new StreamReader(fileName));
             var workspaceParser = new WorkspaceParser();
-            workspaceParser.Parse(reader);
+            using (var streamReader = new StreamReader(fileName))
+            {
+                workspaceParser.Parse(new WorkspaceFileReader(streamReader));
+            }
             // The heading match is exact and case-sensitive; the first matching section wins.
             CategoryCountsSection = workspaceParser.WorkspaceSections.Find(x => x.Heading == "categoryCounts");
             if (CategoryCountsSection == null)

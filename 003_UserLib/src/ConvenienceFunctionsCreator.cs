@@ -24,6 +24,10 @@ namespace UserLib
                 // Only the first two parts of the split are used, so text after a second '=' is
                 // dropped.
                 var equationDefinition = line.Content.Split('=');
+                if (equationDefinition.Length < 2)
+                {
+                    throw new WorkspaceFileException(line.LineNumber, "Invalid format");
+                }
                 var name = equationDefinition[0].Trim();
                 // Names must be unique within the section.
                 if (Definitions.Find(x => x.Name == name) != null)

@@ -107,7 +107,8 @@ namespace UserLib
                             break;
 
                         case State.ParsingNumberExponent:
-                            if (Char.IsDigit(ch))
+                            // A sign directly after the 'e' belongs to the exponent, as in 1e-5.
+                            if (Char.IsDigit(ch) || ((ch == '-' || ch == '+') && Char.ToLower(tokenContents.Last()) == 'e'))
                             {
                                 tokenContents += ch.ToString();
                             }

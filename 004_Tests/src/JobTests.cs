@@ -17,6 +17,16 @@ namespace Tests
             "optimizer\nfletch,\nmaxIterations = 500;\n" +
             "categoryCounts\nyes, 30,\nno, 70;\n";
 
+        // Even counts put the log-odds estimate at exactly zero.
+        private const string LogOdds =
+            "parameters\nb;\nvariables\np = exp(b) / (1 + exp(b));\nlikelihood \"L\"\nyes, p,\nno, 1 - p;\n" +
+            "parameterSeeds\nb = 0;\noptimizer\nfletch;\ncategoryCounts\nyes, 50,\nno, 50;\n";
+
+        // Two sightings with probability p each, of N animals of which some are never seen.
+        private const string Abundance =
+            "parameters\np,\nN;\nvariables\nseen = 1 - (1 - p) ^ 2;\nlikelihood \"L\"\n, (1 - p) ^ 2, N,\nboth, p ^ 2,\none, 2 * p * (1 - p);\n" +
+            "parameterSeeds\np = 0.5,\nN = 100;\noptimizer\nfletch;\ncategoryCounts\nboth, 10,\none, 40;\n";
+
         private static double Field(string line, int index)
         {
             return double.Parse(line.Split(',')[index]);
@@ -73,6 +83,12 @@ namespace Tests
                 (exitCode, output) = ProgramRunner.Run(ProgramRunner.Program, folder.Path, folder.Write("bad.wsp", Workspace.Replace("1 - p", "0.5 - p")), "-validate");
                 Assert.Equal(1, exitCode);
                 Assert.Equal("Probabilities for likelihood \"L\" do not sum to one.", output.Trim());
+
+                // exp(p) and log(p) are separate factors, and 2e-1 * 10 is 2.
+                string likelihoods = "likelihood \"U\"\nu, 0.1 * exp(p),\nv, 1 - 0.1 * exp(p);\nlikelihood \"W\"\nw, 2 * log(p),\nz, 1 - 2e-1 * 10 * log(p);\n";
+                (exitCode, output) = ProgramRunner.Run(ProgramRunner.Program, folder.Path, folder.Write("d.wsp", Workspace.Replace("parameterSeeds", likelihoods + "parameterSeeds")), "-validate");
+                Assert.Equal(0, exitCode);
+                Assert.Contains("Dimension of the MSS: 3", output);
             }
         }
 
@@ -102,6 +118,20 @@ namespace Tests
                 Assert.Equal(3, residuals.Length);
                 Assert.All(residuals, line => Assert.Equal(4, line.Split(',').Length));
                 Assert.Equal(30, Field(residuals[1], 2), 3);
+
+                // This run is under a culture whose decimal separator is a comma.
+                (exitCode, _) = ProgramRunner.RunUnderCulture("de_DE.UTF-8", ProgramRunner.Program, folder.Path, folder.Write("z.wsp", LogOdds), "-output", "zero");
+                Assert.Equal(0, exitCode);
+                estimates = File.ReadAllLines(Path.Combine(folder.Path, "zero_estimates.csv"));
+                Assert.Equal(0, Field(estimates[1], 1));
+                Assert.Equal(0.2, Field(estimates[1], 2), 4);
+                Assert.Equal(0.04, Field(File.ReadAllLines(Path.Combine(folder.Path, "zero_covariance.csv"))[1], 1), 5);
+
+                (exitCode, _) = ProgramRunner.Run(ProgramRunner.Program, folder.Path, folder.Write("a.wsp", Abundance), "-output", "abundance");
+                Assert.Equal(0, exitCode);
+                residuals = File.ReadAllLines(Path.Combine(folder.Path, "abundance_residuals.csv"));
+                Assert.Equal(4, residuals.Length);
+                Assert.StartsWith("\"L\" unobserved,", residuals[3]);
             }
         }
 
@@ -139,9 +169,10 @@ namespace Tests
             {
                 string workspace = folder.Write("w.wsp", Workspace);
                 string counts = folder.Write("c.txt", "yes: 45\nno: 55\n");
-                for (int run = 0; run < 2; run++)
+                // The second run is under a culture whose decimal separator is a comma.
+                foreach (string culture in new[] { null, "de_DE.UTF-8" })
                 {
-                    var (exitCode, output) = ProgramRunner.Run(ProgramRunner.Program, folder.Path, workspace, "-batch", "-output", "all.csv", "-counts", counts);
+                    var (exitCode, output) = ProgramRunner.RunUnderCulture(culture, ProgramRunner.Program, folder.Path, workspace, "-batch", "-output", "all.csv", "-counts", counts);
                     Assert.Equal(0, exitCode);
                     Assert.Equal("", output);
                 }

@@ -89,6 +89,19 @@ namespace Tests
 
             expected = LogFactorial(20) - LogFactorial(5) - LogFactorial(15) + 5 * Math.Log(0.6) + 15 * Math.Log(0.4);
             Assert.Equal(-expected, model.Likelihoods[1].EvaluateNegLogLikelihood(AbundanceEstimates), 8);
+
+            // Each derivative matches a central difference of the negative log-likelihood.
+            foreach (Likelihood likelihood in model.Likelihoods)
+            {
+                for (int i = 0; i < AbundanceEstimates.Length; i++)
+                {
+                    double[] up = (double[])AbundanceEstimates.Clone(), down = (double[])AbundanceEstimates.Clone();
+                    up[i] += 1E-5;
+                    down[i] -= 1E-5;
+                    double difference = (likelihood.EvaluateNegLogLikelihood(up) - likelihood.EvaluateNegLogLikelihood(down)) / 2E-5;
+                    Assert.Equal(difference, likelihood.EvaluateDerivative(AbundanceEstimates, model.Parameters[i].Name), 4);
+                }
+            }
         }
 
         [Fact]

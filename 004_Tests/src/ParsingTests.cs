@@ -16,6 +16,7 @@ namespace Tests
         [InlineData("8 / 4 / 2", 1)]
         [InlineData("exp(log(5)) + 1", 6)]
         [InlineData("1.5e2/3-2*-1", 52)]
+        [InlineData("2.5e-1 * 4 + 1E+1", 11)]
         public void EquationFollowsPrecedenceAndFunctions(string text, double value)
         {
             (IEquation equation, List<Symbol> symbols) = EquationCreator.CreateEquation(EquationParser.Parse(text, 1, 0));

@@ -1,4 +1,4 @@
-// Stands in for the Accord.Math package, which is not served here: only the member the program
+// Stands in for the Accord.Math package, which is not served here: only the members the program
 // calls, with the work handed on to MathNet.Numerics.
 using MathNet.Numerics;
 
@@ -17,6 +17,16 @@ namespace Accord.Math
         public static double Log(double x)
         {
             return SpecialFunctions.GammaLn(x);
+        }
+
+        /// <summary>
+        /// The digamma function, the derivative of log Γ(x).
+        /// </summary>
+        /// <param name="x">the argument</param>
+        /// <returns>ψ(x)</returns>
+        public static double Digamma(double x)
+        {
+            return SpecialFunctions.DiGamma(x);
         }
     }
 }
