@@ -68,11 +68,9 @@ namespace UserLib
             if (AbundanceParameter != null)
             {
                 // Product rule on (N - sum of counts) * log q: the unobserved count times q' / q,
-                // plus log q times dN.
-                result -= EvaluateUnobservedCounts(parameters) * (1/UnobservedProbability.Evaluate(parameters)) * UnobservedProbability.EvaluateDerivative(parameters, parameterName) + System.Math.Log(UnobservedProbability.Evaluate(parameters)) * AbundanceParameter.EvaluateDerivative(parameters, parameterName);
-                // The coefficient log(N! / (N - sum of counts)!) depends on N too, and the derivative
-                // of log Γ(x + 1) is the digamma function ψ(x + 1).
-                result -= (Gamma.Digamma(AbundanceParameter.Evaluate(parameters) + 1) - Gamma.Digamma(EvaluateUnobservedCounts(parameters) + 1)) * AbundanceParameter.EvaluateDerivative(parameters, parameterName);
+                // plus log q times dN. The coefficient log(N! / (N - sum of counts)!) adds
+                // ψ(N + 1) - ψ(N - sum of counts + 1) times dN, ψ being the derivative of log Γ.
+                result -= EvaluateUnobservedCounts(parameters) * (1/UnobservedProbability.Evaluate(parameters)) * UnobservedProbability.EvaluateDerivative(parameters, parameterName) + (System.Math.Log(UnobservedProbability.Evaluate(parameters)) + Gamma.Digamma(AbundanceParameter.Evaluate(parameters) + 1) - Gamma.Digamma(EvaluateUnobservedCounts(parameters) + 1)) * AbundanceParameter.EvaluateDerivative(parameters, parameterName);
             }
 
             return result;
