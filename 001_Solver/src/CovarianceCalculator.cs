@@ -71,7 +71,7 @@ namespace Solver
 
                 // Only the lower triangle is evaluated, and each off-diagonal value is mirrored
                 // into the upper triangle.
-                for (uint j = 0; j <= i; j++)
+                for (int j = 0; j <= i; j++)
                 {
 
                     if (i == j)

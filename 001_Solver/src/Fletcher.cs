@@ -437,25 +437,24 @@ namespace Solver
             // Solves L·p = z for the update vector, then applies the rank-one change to D and L in
             // place.
             wsp[numParams + numParams] = wsp[numParams];
-            var noParm = numParams;
             int k;
             double v, u;
 
-            for (int i = 1; i < noParm; i++)
+            for (int i = 1; i < numParams; i++)
             {
                 k = i;
-                v = wsp[noParm + i];
+                v = wsp[numParams + i];
                 for (int j = 0; j <= i - 1; j++)
                 {
-                    v = v - hess[k] * wsp[noParm + noParm + j];
-                    k = k + noParm - j - 1;
+                    v = v - hess[k] * wsp[numParams + numParams + j];
+                    k = k + numParams - j - 1;
                 }
-                wsp[noParm + noParm + i] = v;
+                wsp[numParams + numParams + i] = v;
             }
             k = 0;
-            for (int i = 0; i < noParm; i++)
+            for (int i = 0; i < numParams; i++)
             {
-                v = wsp[noParm + noParm + i];
+                v = wsp[numParams + numParams + i];
                 u = hess[k] + sig * v * v;
 
                 // A diagonal entry that is not positive is replaced with dmin, so D stays
@@ -463,19 +462,19 @@ namespace Solver
                 if (u <= 0) u = dmin;
                 if (u < dmin) dmin = u;
                 hess[k] = u;
-                wsp[3 * noParm + i] = v * sig / u;
-                sig = sig - u * wsp[3 * noParm + i] * wsp[3 * noParm + i];
-                k = k + noParm - i;
+                wsp[3 * numParams + i] = v * sig / u;
+                sig = sig - u * wsp[3 * numParams + i] * wsp[3 * numParams + i];
+                k = k + numParams - i;
             }
 
             k = 0;
-            for (int i = 0; i < noParm - 1; i++)
+            for (int i = 0; i < numParams - 1; i++)
             {
                 ++k;
-                for (int j = i + 1; j < noParm; j++)
+                for (int j = i + 1; j < numParams; j++)
                 {
-                    wsp[noParm + j] = wsp[noParm + j] - hess[k] * wsp[noParm + noParm + i];
-                    hess[k++] += wsp[3 * noParm + i] * wsp[noParm + j];
+                    wsp[numParams + j] = wsp[numParams + j] - hess[k] * wsp[numParams + numParams + i];
+                    hess[k++] += wsp[3 * numParams + i] * wsp[numParams + j];
                 }
             }
         }
