@@ -20,13 +20,13 @@ namespace UserLib
         /// Lines are scanned in sequence as one expression; line advances and column resets to 0 at
         /// each new line.
         /// </summary>
-        public static Queue<EquationToken> ParseEquation(List<string> equationLines, int startingline, int startingColumn)
+        public static Queue<EquationToken> ParseEquation(List<string> equationLines, int startingLine, int startingColumn)
         {
             Stack<EquationToken> operators = new Stack<EquationToken>();
             Queue<EquationToken> output = new Queue<EquationToken>();
 
             int column = startingColumn;
-            int line = startingline;
+            int line = startingLine;
             int tokenStartColumn = 0;
             string tokenContents = "";
 
@@ -234,7 +234,7 @@ namespace UserLib
         private static bool IsOperator(char character)
         {
             string operators = "+-*/^";
-            return (operators.IndexOf(character) >= 0) ? true : false;
+            return operators.IndexOf(character) >= 0;
         }
 
         /// <summary>

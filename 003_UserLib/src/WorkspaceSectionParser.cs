@@ -42,7 +42,7 @@ namespace UserLib
             workspaceSection.Heading = line;
 
             bool sectionCompleted = false;
-            SectionComponent section = new SectionComponent();
+            SectionComponent component = new SectionComponent();
             while (!sectionCompleted)
             {
                 bool completeLine = false;
@@ -76,18 +76,18 @@ namespace UserLib
                     for (int i = 0; i < parts.Length - 1; i += 1)
                     {
                         string c = parts[i].Trim();
-                        section.ComponentLines.Add(new ComponentLine { Content = c, LineNumber = fileReader.LineNumber });
-                        workspaceSection.SectionComponents.Add(section);
-                        section = new SectionComponent();
+                        component.ComponentLines.Add(new ComponentLine { Content = c, LineNumber = fileReader.LineNumber });
+                        workspaceSection.SectionComponents.Add(component);
+                        component = new SectionComponent();
                     }
-                    section.ComponentLines.Add(new ComponentLine{ Content = parts[parts.Length - 1].Trim(), LineNumber = fileReader.LineNumber});
+                    component.ComponentLines.Add(new ComponentLine{ Content = parts[parts.Length - 1].Trim(), LineNumber = fileReader.LineNumber});
                     if (completeLine)
                     {
-                        workspaceSection.SectionComponents.Add(section);
+                        workspaceSection.SectionComponents.Add(component);
                         // After the ';' no new component is started, since the loop ends.
                         if (!sectionCompleted)
                         {
-                            section = new SectionComponent();
+                            component = new SectionComponent();
                         }
                     }
                 }
@@ -95,13 +95,13 @@ namespace UserLib
                 {
                     // A line with no delimiter anywhere is appended to the open component, so one
                     // component can span lines.
-                    section.ComponentLines.Add(new ComponentLine { Content = inLine, LineNumber = fileReader.LineNumber });
+                    component.ComponentLines.Add(new ComponentLine { Content = inLine, LineNumber = fileReader.LineNumber });
                     if (completeLine)
                     {
-                        workspaceSection.SectionComponents.Add(section);
+                        workspaceSection.SectionComponents.Add(component);
                         if (!sectionCompleted)
                         {
-                            section = new SectionComponent();
+                            component = new SectionComponent();
                         }
                     }
                 }
@@ -128,18 +128,18 @@ namespace UserLib
         /// Each "category: count" line gives two components, category then count, so components
         /// alternate in that order.
         /// </summary>
-        private void ParseLegacyCategoryCountsLine(string line, int lineNumber, WorkspaceSection categegoryCountsSection)
+        private void ParseLegacyCategoryCountsLine(string line, int lineNumber, WorkspaceSection categoryCountsSection)
         {
             SectionComponent component = new SectionComponent();
-            string[] cNc = line.Split(':');
-            component.ComponentLines.Add(new ComponentLine { Content = cNc[0].Trim(), LineNumber = lineNumber });
-            categegoryCountsSection.SectionComponents.Add(component);
+            string[] labelAndCount = line.Split(':');
+            component.ComponentLines.Add(new ComponentLine { Content = labelAndCount[0].Trim(), LineNumber = lineNumber });
+            categoryCountsSection.SectionComponents.Add(component);
 
             component = new SectionComponent();
-            // A colon-free line has no second piece here, so cNc[1] throws
+            // A colon-free line has no second piece here, so labelAndCount[1] throws
             // IndexOutOfRangeException rather than WorkspaceFileException.
-            component.ComponentLines.Add(new ComponentLine { Content = cNc[1].Trim(), LineNumber = lineNumber });
-            categegoryCountsSection.SectionComponents.Add(component);
+            component.ComponentLines.Add(new ComponentLine { Content = labelAndCount[1].Trim(), LineNumber = lineNumber });
+            categoryCountsSection.SectionComponents.Add(component);
         }
     }
 }

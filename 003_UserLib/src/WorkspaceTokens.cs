@@ -16,7 +16,7 @@ namespace UserLib
             /// Entries that appear within the optimizer section.
             /// </summary>
             public const string OptimizerUsePreviousEstimates = "usePreviousEstimatesAsSeeds";
-            public const string OptimizerCalcualateCovariance = "calculateCovariance";
+            public const string OptimizerCalculateCovariance = "calculateCovariance";
         public const string EndingCriterion = "endingCriterion";
 
         // Fletch optimizer.
