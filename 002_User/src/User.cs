@@ -435,7 +435,7 @@ namespace User
                 {
                     if (clargs.DisplayHelp)
                     {
-                        Console.WriteLine(clargs.UsageMessage() ?? "");
+                        Console.WriteLine(clargs.UsageMessage());
                     }
                     else
                     {

@@ -32,22 +32,22 @@ namespace UserLib
                 eq.CollectFactors(factors);
             }
             // generate eqData, every element of which is either 0 or 1 according to whether the factor for that column is used in the equation for that row
-            List<string> sortedFactors = new List<string>();
+            List<string> factorColumns = new List<string>();
             foreach (string s in factors)
             {
-                sortedFactors.Add(s);
+                factorColumns.Add(s);
             }
             // Rows are categories and columns are distinct factors; each cell is 1 when that row's
             // equation uses the factor.
-            double[,] eqData = new double[categoryLabels.Count(), sortedFactors.Count()];
+            double[,] eqData = new double[categoryLabels.Count(), factorColumns.Count()];
             for (int i = 0; i < categoryLabels.Count(); ++i)
             {
                 IEquation eq = categoryProbabilities[i];
                 HashSet<string> thisEqFactors = new HashSet<string>();
                 eq.CollectFactors(thisEqFactors);
-                for (int j = 0; j < sortedFactors.Count(); ++j)
+                for (int j = 0; j < factorColumns.Count(); ++j)
                 {
-                    eqData[i, j] = thisEqFactors.Contains(sortedFactors[j]) ? 1 : 0;
+                    eqData[i, j] = thisEqFactors.Contains(factorColumns[j]) ? 1 : 0;
                 }
             }
             // Example: 4 categories in 2 likelihoods with rank 3 gives a dimension of 1.

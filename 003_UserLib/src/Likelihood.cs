@@ -167,8 +167,7 @@ namespace UserLib
             // heading with no quote uses the full heading.
             int nameFirstQuote = regex.Match(likelihoodSection.Heading).Index;
             string substr = likelihoodSection.Heading.Substring(nameFirstQuote);
-            Regex regex2 = new Regex("\"");
-            Name = regex2.Replace(substr.Trim(), string.Empty);
+            Name = regex.Replace(substr.Trim(), string.Empty);
 
             // Components come as pairs of a label followed by a probability. An empty label
             // switches to the unobserved form: the unobserved probability, then the abundance
@@ -196,8 +195,7 @@ namespace UserLib
 
                 if (doingUnobservedProb)
                 {
-                    IEquation equation = this.ParseEquation(sectionComponent);
-                    UnobservedProbability = equation;
+                    UnobservedProbability = this.ParseEquation(sectionComponent);
                     doingParameter = true;
                     doingUnobservedProb = false;
                     continue;
@@ -238,9 +236,9 @@ namespace UserLib
             }
 
             var parseTree = EquationParser.ParseEquation(lines, component.ComponentLines.First().LineNumber, 0);
-            (IEquation equation, List<Symbol> earlierSymbols) = EquationCreator.CreateEquation(parseTree);
+            (IEquation equation, List<Symbol> equationSymbols) = EquationCreator.CreateEquation(parseTree);
 
-            foreach (Symbol symbol in earlierSymbols)
+            foreach (Symbol symbol in equationSymbols)
             {
                 Symbol earlierSymbol = this.SymbolsUsed.Find(x => x.Name == symbol.Name);
 

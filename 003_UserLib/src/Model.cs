@@ -35,7 +35,7 @@ namespace UserLib
         /// </summary>
         public double[] CreateTestParameterVector()
         {
-            double increment = 0.8999999999999999 / Parameters.Count();
+            double increment = (0.95 - 0.05) / Parameters.Count();
             double current = 0.05;
 
             double[] result = new double[Parameters.Count()];
