@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using Xunit;
 
@@ -29,7 +30,7 @@ namespace Tests
 
         private static double Field(string line, int index)
         {
-            return double.Parse(line.Split(',')[index]);
+            return double.Parse(line.Split(',')[index], CultureInfo.InvariantCulture);
         }
 
         [Theory]
